@@ -118,7 +118,7 @@ namespace DRADEVIO
             if (!Directory.Exists(strRootFolder))
             {
                 //エラーログ
-                string FolderPath = AppDomain.CurrentDomain.BaseDirectory;
+                string FolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
                 //エラーログが配置されているフォルダ存在チェック
                 if (!Directory.Exists(FolderPath + "FtpLogs/error"))
@@ -145,7 +145,7 @@ namespace DRADEVIO
             string fileDay = "";
 
             //デバッグログ
-            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory;
+            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
 
             //デバッグログが配置されているフォルダ存在チェック
@@ -236,7 +236,7 @@ namespace DRADEVIO
         {
             // Clears the stored FTP error first, so the registry only reflects the result of this
             // check.
-            this.m_RegObj.SetErrorInfo(RegCommon.EnumServiceType.Ftp, 0, "");
+            this.m_RegObj.SetErrorInfo(RegCommon.EnumServiceType.FTP, 0, "");
 
             Process proc = new Process();
 
@@ -300,7 +300,7 @@ namespace DRADEVIO
                         string eventMessage = "";
                         eventMessage = String.Format("{0}で使用しているポート番号({1})は、他のアプリケーションで使用されています。他のアプリケーションを終了するか、ポート番号を変更してください。", SERVICE_NAME, chkPort);
                         //Ftp通信で通知できるエラー項目ではないので、エラーログを書き込んでおく。
-                        this.m_RegObj.SetErrorInfo(RegCommon.EnumServiceType.Ftp, (int)EnumSocketServiceErrorCode.WSAEADDRINUSE, eventMessage);
+                        this.m_RegObj.SetErrorInfo(RegCommon.EnumServiceType.FTP, (int)EnumSocketServiceErrorCode.WSAEADDRINUSE, eventMessage);
 
                         // In OnStart this propagates out and the service fails to start. In the
                         // network handler it is caught and the service is stopped.
@@ -454,7 +454,7 @@ namespace DRADEVIO
             string fileDay = "";
             DateTime dt = DateTime.Now;
             fileDay = dt.Date.ToString("yyyyMMdd");
-            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory;
+            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
             //アクティビティログが配置されているフォルダ存在チェック
             if (!Directory.Exists(newFolderPath + "FtpLogs/activity"))
@@ -509,7 +509,7 @@ namespace DRADEVIO
                     {
                         date = DateTime.Now.Date;
                         string fileDay = DateTime.Now.Date.ToString("yyyyMMdd");
-                        string LogFilePath = AppDomain.CurrentDomain.BaseDirectory;
+                        string LogFilePath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
                         // Old files are purged before the paths switch to the new day's files.
                         FindAllFileAndDel(LogFilePath + "FtpLogs/activity/");
@@ -692,5 +692,13 @@ namespace DRADEVIO
         Binary,
         /// <summary>イメージ</summary>
         Image
+    }
+    /// <summary>
+    /// ソケットサービスのエラーコード
+    /// </summary>
+    public enum EnumSocketServiceErrorCode
+    {
+        /// <summary>アドレスは既に使用中(Winsock)</summary>
+        WSAEADDRINUSE = 10048
     }
 }

@@ -39,7 +39,7 @@ namespace DRADEVIO
                 catch
                 {
                     // Any failure of the netstat check is caught here, so the form still opens.
-                    m_objRegCom.GetErrorInfo(RegCommon.EnumServiceType.FTPSERVER, ref iNativeErrCode, ref strErrMsg);
+                    m_objRegCom.GetErrorInfo(RegCommon.EnumServiceType.FTP, ref iNativeErrCode, ref strErrMsg);
                 }
             }
 
@@ -58,7 +58,7 @@ namespace DRADEVIO
         private void CheckPortUsing(int chkPort)
         {
             //一旦初期化
-            m_objRegCom.SetErrorInfo(RegCommon.EnumServiceType.FTPSERVER, 0, "");
+            m_objRegCom.SetErrorInfo(RegCommon.EnumServiceType.FTP, 0, "");
 
             //プロセスインスタンスを生成
             Process objP = new Process();
@@ -151,7 +151,7 @@ namespace DRADEVIO
                         txtPortNo.Text = count.ToString();
 
                         //一旦初期化
-                        m_objRegCom.SetErrorInfo(RegCommon.EnumServiceType.FTPSERVER, 0, "");
+                        m_objRegCom.SetErrorInfo(RegCommon.EnumServiceType.FTP, 0, "");
 
                         break;
                     }
@@ -586,7 +586,7 @@ namespace DRADEVIO
                     {
                         int iNativeErrCode = 0;
                         string strErrMsg = "";
-                        m_objRegCom.GetErrorInfo(RegCommon.EnumServiceType.FTPSERVER,ref iNativeErrCode, ref strErrMsg);
+                        m_objRegCom.GetErrorInfo(RegCommon.EnumServiceType.FTP,ref iNativeErrCode, ref strErrMsg);
 
                         // 10048 is the Winsock "address already in use" code. Only that case gets
                         // the port-specific message.

@@ -70,19 +70,19 @@ namespace DRADEVIO.CommonControl.Access
                     // 互換性の為、レジストリの項目を確認し存在しない場合は作成する
 
                     // 匿名アクセス
-                    if (IsRegeditExit(m_conStrAnonymousKeyName) == false)
+                    if (IsRegeditExit(hFTP, m_conStrAnonymousKeyName) == false)
                     {
                         // Written as int, so these values land as DWORDs, which the getters parse
                         // back with int.Parse.
                         hFTP.SetValue(m_conStrAnonymousKeyName, 0);
                     }
                     // 接続ポート番号
-                    if (IsRegeditExit(m_conStrControlPortKeyName) == false)
+                    if (IsRegeditExit(hFTP, m_conStrControlPortKeyName) == false)
                     {
                         hFTP.SetValue(m_conStrControlPortKeyName, 21);
                     }
                     // ログインID
-                    if (IsRegeditExit(m_conStrUserKeyName) == false)
+                    if (IsRegeditExit(hFTP, m_conStrUserKeyName) == false)
                     {
                         // A blank login is still stored in scrambled form, so RegGetStrCrypto can
                         // read it back without a special case.
@@ -90,35 +90,35 @@ namespace DRADEVIO.CommonControl.Access
                         hFTP.SetValue(m_conStrUserKeyName, strUser);
                     }
                     // パスワード
-                    if (IsRegeditExit(m_conStrPassKeyName) == false)
+                    if (IsRegeditExit(hFTP, m_conStrPassKeyName) == false)
                     {
                         string strUser = this.RegSetStrCrypto(m_strUserInfo);
                         hFTP.SetValue(m_conStrPassKeyName, strUser);
                     }
                     // ルートフォルダ
-                    if (IsRegeditExit(m_conStrRootFolderKeyName) == false)
+                    if (IsRegeditExit(hFTP, m_conStrRootFolderKeyName) == false)
                     {
                         hFTP.SetValue(m_conStrRootFolderKeyName, m_strRootPath);
                     }
                     // プロキシ
-                    if (IsRegeditExit(m_conStrIsProx) == false)
+                    if (IsRegeditExit(hFTP, m_conStrIsProx) == false)
                     {
                         hFTP.SetValue(m_conStrIsProx, 0);
                     }
                     // ログ出力
-                    if (IsRegeditExit(m_conStrLogOut) == false)
+                    if (IsRegeditExit(hFTP, m_conStrLogOut) == false)
                     {
                         // When an existing key lacks this value it is added as 1, while a freshly
                         // created key gets 0 below, so the default depends on which branch runs.
                         hFTP.SetValue(m_conStrLogOut, 1);
                     }
                     // ログ保存日数
-                    if (IsRegeditExit(m_conStrLogSaveDays) == false)
+                    if (IsRegeditExit(hFTP, m_conStrLogSaveDays) == false)
                     {
                         hFTP.SetValue(m_conStrLogSaveDays, m_nLogSaveDays);
                     }
                     // PASVモード
-                    if (IsRegeditExit(REGVALUE_FTP_PASSIVE) == false)
+                    if (IsRegeditExit(hFTP, REGVALUE_FTP_PASSIVE) == false)
                     {
                         hFTP.SetValue(REGVALUE_FTP_PASSIVE, (Int32)1);
                     }
@@ -177,16 +177,15 @@ namespace DRADEVIO.CommonControl.Access
         /// <summary>
         /// レジストリの内容確認(Key名メイン処理)
         /// </summary>
+        /// <param name="hFTP">開いているKey(呼び出し元が閉じる)</param>
         /// <param name="name">Key名</param>
         /// <returns>true:存在する/false:存在しない</returns>
-        private bool IsRegeditExit(string name)
+        private bool IsRegeditExit(RegistryKey hFTP, string name)
         {
             bool ret = false;
             try
             {
-                RegistryKey hFTP = Registry.LocalMachine.OpenSubKey(m_conStrKey, true);
                 string[] valueNames = hFTP.GetValueNames();
-                hFTP.Close();
 
                 foreach (string keyName in valueNames)
                 {
