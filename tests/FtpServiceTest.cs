@@ -26,6 +26,8 @@ namespace DRADEVIO.Tests
 
         public void End()
         {
+            // OnStop aborts the session threads: let them finish writing their logs first
+            System.Threading.Thread.Sleep(500);
             OnStop();
         }
     }

@@ -167,6 +167,7 @@ namespace DRADEVIO
 						portIP = portIP.Replace(',', '.');
 						m_clientIP = PortParseIP(portIP);
 						m_clientPort = PortParsePort(portIP);
+						m_passive = false;
 						WriteControl("200", "Port command okay. " + m_clientIP.ToString() + ":" + m_passivePort.ToString());
 						break;
 					case "TYPE":
@@ -644,7 +645,7 @@ namespace DRADEVIO
 		{
 			if (!m_clientAuthenticationToken.RestrictHomeDirectory)
 				return true;
-			String home = Path.GetFullPath(m_clientAuthenticationToken.HomeDirectory.Replace('/', '\\')).TrimEnd('\\') + "\\";
+			String home = Path.GetFullPath(m_clientAuthenticationToken.HomeDirectory.Replace('/', '\\')).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			String full = Path.GetFullPath(path.Replace('/', '\\'));
 			return full.StartsWith(home, StringComparison.OrdinalIgnoreCase);
 		}
@@ -683,9 +684,11 @@ namespace DRADEVIO
 			// Check if the user is trying to access a directory that is not a child of the user's home directory
 			if (m_clientAuthenticationToken.RestrictHomeDirectory)
 			{
-				if (absoluteDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
+				// The home directory ends with "/", so the directory is compared with one too
+				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
+				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
-				String x = absoluteDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
+				String x = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
 				if (x != m_clientAuthenticationToken.HomeDirectory)
 					return false;
 			}
@@ -766,9 +769,11 @@ namespace DRADEVIO
 			//Check if the user is trying to access a directory that is not a child of the user's home directory
 			if (m_clientAuthenticationToken.RestrictHomeDirectory)
 			{
-				if (absoluteDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
+				// The home directory ends with "/", so the directory is compared with one too
+				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
+				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
-				String x = absoluteDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length + 0);
+				String x = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length + 0);
 				if (!x.Equals(m_clientAuthenticationToken.HomeDirectory))
 					return false;
 			}
