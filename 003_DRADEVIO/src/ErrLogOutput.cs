@@ -78,7 +78,7 @@ namespace DRADEVIO
             {
                 
                 // アプリケーションのあるフォルダを取得する
-                m_strErrLogPath = AppDomain.CurrentDomain.BaseDirectory + ERRLOG_OUTPUTFOLDER;
+                m_strErrLogPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + ERRLOG_OUTPUTFOLDER;
 
                 // プロパティの指定がなかった場合はメソッドで取得
                 if (m_strFileName == null || m_strFileName.Length <= 0)
