@@ -133,6 +133,8 @@ namespace DRADEVIO.Tests
                 Assert.False(Control<GroupBox>("grpFtpSetting").Enabled);
                 Assert.True(Control<Button>("btnSrvStop").Enabled);
                 Assert.StartsWith("FTPサーバーが動作中です。", Control<Label>("lblSrvStatus").Text);
+                // the service's listener starts on its own thread once OnStart has returned
+                System.Threading.Thread.Sleep(1000);
                 using (FtpTestClient objClient = new FtpTestClient(m_nPort))
                 {
                     Assert.StartsWith("230", objClient.Login("user1", "pass1"));

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -106,6 +107,23 @@ namespace DRADEVIO.Tests
             Assert.True(objReg.GetErrorInfo(RegCommon.EnumServiceType.FTP, ref nCode, ref strMsg));
             Assert.Equal(10048, nCode);
             Assert.Contains("(" + nPort + ")", strMsg);
+        }
+
+        [Fact]
+        public void TheInstallToolRunsProjectInstaller()
+        {
+            ProcessStartInfo objInfo = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe FTPUtilityService.exe");
+            objInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            objInfo.UseShellExecute = false;
+            objInfo.RedirectStandardOutput = true;
+            using (Process objP = Process.Start(objInfo))
+            {
+                string strOut = objP.StandardOutput.ReadToEnd();
+                objP.WaitForExit();
+                Assert.Equal(0, objP.ExitCode);
+                Assert.Contains("OnAfterInstall", strOut);
+                Assert.Contains("OnCommitted", strOut);
+            }
         }
 
         [Fact]

@@ -684,7 +684,7 @@ namespace DRADEVIO
 			// Check if the user is trying to access a directory that is not a child of the user's home directory
 			if (m_clientAuthenticationToken.RestrictHomeDirectory)
 			{
-				// The home directory ends with "/", so the directory is compared with one too
+				// The root folder is kept with a trailing "/", so the directory is compared with one too
 				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
 				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
@@ -769,7 +769,7 @@ namespace DRADEVIO
 			//Check if the user is trying to access a directory that is not a child of the user's home directory
 			if (m_clientAuthenticationToken.RestrictHomeDirectory)
 			{
-				// The home directory ends with "/", so the directory is compared with one too
+				// The root folder is kept with a trailing "/", so the directory is compared with one too
 				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
 				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
