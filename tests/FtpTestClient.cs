@@ -92,13 +92,8 @@ namespace DRADEVIO.Tests
         {
             string strFinal;
             byte[] listing = Transfer(strCommand, bPassive, null, out strFinal);
-            Assert226(strFinal);
-            return Encoding.UTF8.GetString(listing);
-        }
-
-        private static void Assert226(string strFinal)
-        {
             Xunit.Assert.StartsWith("226", strFinal);
+            return Encoding.UTF8.GetString(listing);
         }
 
         public void Dispose()
