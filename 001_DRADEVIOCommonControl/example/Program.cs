@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DRADEVIO.CommonControl.Access;
 using DRADEVIO.CommonControl.Control;
 
@@ -30,7 +31,7 @@ namespace DRADEVIO.CommonControl.Example
                 return 1;
             }
 
-            LogControl.Output(args[3], "connected to " + args[0] + " as " + args[1]);
+            LogControl.Output(Path.GetFullPath(args[3]), "connected to " + args[0] + " as " + args[1]);
             Console.WriteLine("LogControl.Output: {0}", args[3]);
 
             Console.WriteLine("DisConnectDisk: status={0}", objSmb.DisConnectDisk(args[0], false));
