@@ -41,6 +41,12 @@ namespace DRADEVIO
         /// <summary>レジストリアクセスオブジェクト</summary>
         private RegCommon m_RegObj;
 
+        /// <summary>アプリケーションのあるフォルダ(末尾に区切り文字を付ける)</summary>
+        internal static string AppFolderPath
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
+        }
+
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -118,7 +124,7 @@ namespace DRADEVIO
             if (!Directory.Exists(strRootFolder))
             {
                 //エラーログ
-                string FolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                string FolderPath = FtpService.AppFolderPath;
 
                 //エラーログが配置されているフォルダ存在チェック
                 if (!Directory.Exists(FolderPath + "FtpLogs/error"))
@@ -145,7 +151,7 @@ namespace DRADEVIO
             string fileDay = "";
 
             //デバッグログ
-            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string newFolderPath = FtpService.AppFolderPath;
 
 
             //デバッグログが配置されているフォルダ存在チェック
@@ -454,7 +460,7 @@ namespace DRADEVIO
             string fileDay = "";
             DateTime dt = DateTime.Now;
             fileDay = dt.Date.ToString("yyyyMMdd");
-            string newFolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string newFolderPath = FtpService.AppFolderPath;
 
             //アクティビティログが配置されているフォルダ存在チェック
             if (!Directory.Exists(newFolderPath + "FtpLogs/activity"))
@@ -509,7 +515,7 @@ namespace DRADEVIO
                     {
                         date = DateTime.Now.Date;
                         string fileDay = DateTime.Now.Date.ToString("yyyyMMdd");
-                        string LogFilePath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                        string LogFilePath = FtpService.AppFolderPath;
 
                         // Old files are purged before the paths switch to the new day's files.
                         FindAllFileAndDel(LogFilePath + "FtpLogs/activity/");
