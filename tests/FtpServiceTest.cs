@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using Microsoft.Win32;
 using DRADEVIO.CommonControl.Access;
 using Xunit;
 
@@ -76,6 +78,57 @@ namespace DRADEVIO.Tests
                 objService.End();
             }
             Assert.Throws<SocketException>(() => new FtpTestClient(nPort));
+        }
+
+        [Fact]
+        public void AnAddressGivenToTheMachineAfterTheStartStartsTheListener()
+        {
+            int nPort = TestFtpService.NextPort();
+            TestEnv.NewSettings(nPort, m_strRoot, false);
+            using (RegistryKey hKey = Registry.LocalMachine.OpenSubKey(TestEnv.SettingsKey, true))
+            {
+                hKey.SetValue("FTPAddress", "10.99.0.2");
+            }
+            IPAddress objAddress = IPAddress.Parse("10.99.0.2");
+            // the test host's own address is read before the host name is given the second one
+            Assert.NotEqual(objAddress, FtpTestClient.HostAddress);
+            string strHosts = File.ReadAllText("/etc/hosts");
+            TestFtpService objService = new TestFtpService();
+            objService.Start();
+            try
+            {
+                // the network is up already: only the address comes later
+                File.AppendAllText("/etc/hosts", objAddress + "\t" + Dns.GetHostName() + "\n");
+                Process.Start("ip", "addr add " + objAddress + "/32 dev ftpu1").WaitForExit();
+                TcpClient objClient = new TcpClient();
+                for (int i = 0; i < 50 && !objClient.Connected; i++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    try { objClient.Connect(objAddress, nPort); } catch (SocketException) { }
+                }
+                Assert.True(objClient.Connected);
+                Assert.StartsWith("220 " + objAddress + " ", new StreamReader(objClient.GetStream()).ReadLine());
+                objClient.Close();
+            }
+            finally
+            {
+                objService.End();
+                Process.Start("ip", "addr del " + objAddress + "/32 dev ftpu1").WaitForExit();
+                File.WriteAllText("/etc/hosts", strHosts);
+            }
+        }
+
+        [Fact]
+        public void LogOutputWritesByteDataAndTheFilesNamedAtItsBuilding()
+        {
+            string strDir = TestEnv.NewTempDir("logs") + "/";
+            LogOutput objLog = new LogOutput(strDir + "activity.log", strDir + "error.log", strDir + "debug.log");
+            objLog.WriteLogOutput("user1", Encoding.Default.GetBytes("RETR a.txt"));
+            objLog.WriteErrorOutput("user1", Encoding.Default.GetBytes("STOR b.txt"));
+            objLog.WriteDebugOutput("debug line");
+            Assert.Contains("\t000\tuser1\tRETR a.txt", File.ReadAllText(strDir + "activity.log"));
+            Assert.Contains("\t000\tuser1\tSTOR b.txt", File.ReadAllText(strDir + "error.log"));
+            Assert.Contains("\tdebug line", File.ReadAllText(strDir + "debug.log"));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using System.Text;
 using DRADEVIO.CommonControl.Access;
 using Xunit;
@@ -70,6 +72,9 @@ namespace DRADEVIO.Tests
         [Fact]
         public void DirectoriesStayInsideTheRootFolder()
         {
+            // a root folder typed without the separator, beside a folder whose name begins with it
+            m_objReg.SetRootFolder(m_strRoot.TrimEnd('/'));
+            Directory.CreateDirectory(m_strRoot.TrimEnd('/') + "x");
             using (FtpTestClient objClient = LoggedIn())
             {
                 Assert.Equal("257 \"" + m_strRoot + "\" is cwd.", objClient.Send("PWD"));
@@ -81,6 +86,12 @@ namespace DRADEVIO.Tests
                 Assert.StartsWith("250", objClient.Send("CWD sub"));
                 Assert.StartsWith("250", objClient.Send("CWD " + m_strRoot));
                 Assert.StartsWith("550", objClient.Send("CWD /etc"));
+                Assert.StartsWith("550", objClient.Send("CWD " + m_strRoot.TrimEnd('/') + "x"));
+                // a directory given with a trailing "/" is left by CDUP and by CWD ..
+                Assert.StartsWith("250", objClient.Send("CWD sub/"));
+                Assert.Equal("250 \"" + m_strRoot + "\" is new cwd.", objClient.Send("CDUP"));
+                Assert.StartsWith("250", objClient.Send("CWD sub/"));
+                Assert.Equal("250 \"" + m_strRoot.TrimEnd('/') + "\" is new cwd.", objClient.Send("CWD .."));
                 Assert.StartsWith("550", objClient.Send("CWD missing"));
                 Assert.StartsWith("550", objClient.Send("CWD"));
             }
@@ -98,6 +109,13 @@ namespace DRADEVIO.Tests
                 // PORT after PASV goes back to active mode
                 Assert.Contains(" sub\r\n", objClient.List("LIST", false));
                 Assert.Equal("sub\r\na.txt\r\n", objClient.List("NLST", false));
+                // a data port that refuses the connection ends the listing, not the session
+                Assert.StartsWith("200", objClient.Send("PORT " + FtpTestClient.HostAddress.ToString().Replace('.', ',') + ",0,1"));
+                Assert.StartsWith("150", objClient.Send("LIST"));
+                Assert.StartsWith("425", objClient.Reply());
+                // past the highest port number, passive ports are taken from the first one again
+                typeof(FtpServerControl).GetField("m_passivePort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, IPEndPoint.MaxPort);
+                Assert.Contains("a.txt\r\n", objClient.List("NLST", true));
             }
         }
 
@@ -120,6 +138,9 @@ namespace DRADEVIO.Tests
                 Assert.StartsWith("226", strFinal);
                 Assert.Equal("one\r\ntwo\r\n", File.ReadAllText(m_strRoot + "text.txt"));
                 Assert.Equal("line1\r\nline2\r\n", Encoding.ASCII.GetString(objClient.Transfer("RETR a.txt", true, null, out strFinal)));
+                objClient.Transfer("STOR sub/up.txt", true, Encoding.ASCII.GetBytes("up\r\n"), out strFinal);
+                Assert.StartsWith("226", strFinal);
+                Assert.Equal("up\r\n", File.ReadAllText(m_strRoot + "sub/up.txt"));
 
                 Assert.Null(objClient.Transfer("RETR missing.txt", true, null, out strFinal));
                 Assert.StartsWith("550", strFinal);
@@ -143,6 +164,13 @@ namespace DRADEVIO.Tests
                 Assert.StartsWith("550", objClient.Send("XRMD sub2"));
                 Assert.StartsWith("250", objClient.Send("DELE a.txt"));
                 Assert.False(File.Exists(m_strRoot + "a.txt"));
+                // no name, or ".." in a name with no "/": refused, and the session goes on
+                Assert.StartsWith("550", objClient.Send("DELE"));
+                Assert.StartsWith("550", objClient.Send("DELE a..txt"));
+                Assert.StartsWith("521", objClient.Send("MKD"));
+                Assert.StartsWith("550", objClient.Send("RMD"));
+                Assert.StartsWith("550", objClient.Send("STOR"));
+                Assert.StartsWith("200", objClient.Send("NOOP"));
             }
         }
 
@@ -158,8 +186,19 @@ namespace DRADEVIO.Tests
                 Assert.StartsWith("200", objClient.Send("STRU F"));
                 Assert.StartsWith("504", objClient.Send("STRU R"));
                 Assert.Equal("502 SYST not implemented.", objClient.Send("SYST"));
+                // a command that comes in two reads
+                objClient.Write("NO");
+                System.Threading.Thread.Sleep(200);
+                Assert.Equal("200 NOOP okay.", objClient.Send("OP"));
                 Assert.Equal("221 Goodbye.", objClient.Send("QUIT"));
                 Assert.Null(objClient.Reply());
+            }
+            // a client that goes away in the middle of a command ends its session
+            using (FtpTestClient objClient = LoggedIn())
+            {
+                objClient.Write("NOO");
+                objClient.EndSending();
+                Assert.Equal("221 Goodbye.", objClient.Reply());
             }
         }
     }

@@ -32,9 +32,21 @@ namespace DRADEVIO.Tests
 
         public string Send(string strCommand)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(strCommand + "\r\n");
-            m_client.GetStream().Write(bytes, 0, bytes.Length);
+            Write(strCommand + "\r\n");
             return Reply();
+        }
+
+        /// <summary>Sends text as it is, with no line end.</summary>
+        public void Write(string strText)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(strText);
+            m_client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>Closes the sending half, as a client that goes away does.</summary>
+        public void EndSending()
+        {
+            m_client.Client.Shutdown(SocketShutdown.Send);
         }
 
         public string Login(string strUser, string strPass)

@@ -21,7 +21,8 @@ namespace DRADEVIO
         private AccountManger(string username, string homedirectory)
         {
             this.username = username;
-            this.homeDirectory = homedirectory;
+            // Kept with a trailing "/", so the prefix checks against it take only whole folder names
+            this.homeDirectory = homedirectory.TrimEnd('/') + "/";
             this.restrictHome = true;
         }
         #endregion
@@ -66,7 +67,7 @@ namespace DRADEVIO
                 // null.
                 if (regObj.GetUserName().ToUpper() == username.ToUpper())
                 {
-                    // Backslashes become forward slashes: C:\Data\Ftp is returned as C:/Data/Ftp.
+                    // Backslashes become forward slashes: C:\Data\Ftp is returned as C:/Data/Ftp/.
                     return new AccountManger(username, regObj.GetRootFolder().Replace('\\', '/'));
                 }
             }

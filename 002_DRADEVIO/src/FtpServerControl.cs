@@ -12,7 +12,8 @@ namespace DRADEVIO
 {
 	public class FtpServerControl
 	{
-		private static int m_passivePort = 3500;
+		private const int m_nFirstPassivePort = 3500;
+		private static int m_passivePort = m_nFirstPassivePort;
 		private const int m_nMaxCount = 3;
 		private TcpClient m_client;
 		private string m_clientIP, m_currentDirectory = "";
@@ -185,38 +186,73 @@ namespace DRADEVIO
 						break;
 
 					case "LIST":
-						ListDirectory(m_clientIP, m_clientPort, m_currentDirectory.Replace('/', '\\'));
-						WriteControl("226", "Listing completed.");
+						try
+						{
+							ListDirectory(m_clientIP, m_clientPort, m_currentDirectory.Replace('/', '\\'));
+							WriteControl("226", "Listing completed.");
+						}
+						catch (Exception ex)
+						{
+							// A data connection that can't be made or is lost ends this command, not the session
+							m_logOutput.WriteDebugOutput(ex.Message);
+							WriteControl("425", "Can't open data connection.");
+						}
 						break;
 
 					case "NLST":
-						ListDirectoryName(m_clientIP, m_clientPort, m_currentDirectory.Replace('/', '\\'));
-						WriteControl("226", "Name list completed.");
+						try
+						{
+							ListDirectoryName(m_clientIP, m_clientPort, m_currentDirectory.Replace('/', '\\'));
+							WriteControl("226", "Name list completed.");
+						}
+						catch (Exception ex)
+						{
+							m_logOutput.WriteDebugOutput(ex.Message);
+							WriteControl("425", "Can't open data connection.");
+						}
 						break;
 					case "PASV":
 
 						bool createdPassiveSocket = false;
+						int nPassivePort = 0;
+						// The listener of an earlier PASV is stopped, so that its port is not kept bound
+						if (m_passiveSocket != null)
+							m_passiveSocket.Stop();
 						do
 						{
 							try
 							{
-								Interlocked.Increment(ref m_passivePort);
-								m_passiveSocket = new TcpListener(m_regAccess.GetIPAddress(), m_passivePort);
+								// The port this session takes is kept, as other sessions move the shared count on
+								nPassivePort = Interlocked.Increment(ref m_passivePort);
+								if (nPassivePort > IPEndPoint.MaxPort)
+								{
+									// Past the highest port number, the count starts again from the first one
+									Interlocked.CompareExchange(ref m_passivePort, m_nFirstPassivePort, nPassivePort);
+									continue;
+								}
+								m_passiveSocket = new TcpListener(m_regAccess.GetIPAddress(), nPassivePort);
 								m_passive = true;
 								m_passiveSocket.Start();
 								createdPassiveSocket = true;
 							}
 							catch (Exception ex)
 							{
-								m_logOutput.WriteDebugOutput("Could not attach passive socket to port \"" + m_passivePort + "\n" + ex);
+								m_logOutput.WriteDebugOutput("Could not attach passive socket to port \"" + nPassivePort + "\n" + ex);
 								{
-									m_logOutput.WriteErrorOutput(m_clientAuthenticationToken.Username, "Could not attach passive socket to port \"" + m_passivePort);
+									m_logOutput.WriteErrorOutput(m_clientAuthenticationToken.Username, "Could not attach passive socket to port \"" + nPassivePort);
 									createdPassiveSocket = false;
+									// Only a port that is taken or reserved is helped by the next number; any other failure ends the command
+									SocketException sockEx = ex as SocketException;
+									if (sockEx == null || (sockEx.SocketErrorCode != SocketError.AddressAlreadyInUse && sockEx.SocketErrorCode != SocketError.AccessDenied))
+										break;
 									Interlocked.Increment(ref m_passivePort);
 								}
 							}
 						} while (!createdPassiveSocket);
-						WriteControl("227", "Entering Passive Mode (" + GetPasvConnectionString(m_regAccess.GetIPAddress().ToString(), m_passivePort) + ")");
+						if (createdPassiveSocket)
+							WriteControl("227", "Entering Passive Mode (" + GetPasvConnectionString(m_regAccess.GetIPAddress().ToString(), nPassivePort) + ")");
+						else
+							WriteControl("425", "Can't open passive connection.");
 						break;
 
 					#endregion
@@ -234,7 +270,8 @@ namespace DRADEVIO
 
 					case "CDUP":
 
-						if (ChangeDirectory(m_currentDirectory.Substring(0, m_currentDirectory.LastIndexOf("/"))))
+						// The trailing "/" that ChangeDirectory leaves is passed over, so the last folder is cut off
+						if (ChangeDirectory(m_currentDirectory.Substring(0, Math.Max(m_currentDirectory.TrimEnd('/').LastIndexOf("/"), 0))))
 							WriteControl("250", "\"" + m_currentDirectory + "\" is new cwd.");
 						else
 							WriteControl("550", "No such directory");
@@ -357,6 +394,10 @@ namespace DRADEVIO
 
 		private bool CreateDirectory(String directory)
 		{
+			// No directory name -- not allowed.
+			if (directory == null)
+				return false;
+
 			// Change the slashes
 			directory = directory.Replace("\\", "/");
 
@@ -389,6 +430,10 @@ namespace DRADEVIO
 
 		private bool DeleteDirectory(String directory)
 		{
+			// No directory name -- not allowed.
+			if (directory == null)
+				return false;
+
 			// Change the slashes
 			directory = directory.Replace("\\", "/");
 
@@ -420,16 +465,21 @@ namespace DRADEVIO
 
 		private bool DeleteFile(String file)
 		{
+			// No file name -- not allowed.
+			if (file == null)
+				return false;
+
 			file = file.Replace('\\', '/');
 			// Check if it's trying to navigate up the tree
 			if (file.IndexOf("/") >= 0 || file.IndexOf("..") >= 0)
 			{
-				if (Path.IsPathRooted(file.Substring(0, file.LastIndexOf("/"))))
+				// A name with ".." and no "/" has no directory part
+				if (Path.IsPathRooted(file.Substring(0, Math.Max(file.LastIndexOf("/"), 0))))
 					return false;
 
 				if (file.IndexOf("..") >= 0)
 				{
-					if (!AllowAccessToDirectory(file.Substring(0, file.LastIndexOf("/"))))
+					if (!AllowAccessToDirectory(file.Substring(0, Math.Max(file.LastIndexOf("/"), 0))))
 						return false;
 				}
 			}
@@ -454,12 +504,12 @@ namespace DRADEVIO
 			Socket clientConnection = null;
 
 			// Null directory -- not allowed.
-			if (file == "")
+			if (file == null || file == "")
 				return false;
 
-			// Get the directory and see if we have access to it
+			// Get the directory and see if we have access to it (a relative path is taken from the current directory)
 			String directory;
-			if (file.IndexOf("/") < 0)
+			if (file.IndexOf("/") < 0 || !Path.IsPathRooted(file))
 			{
 				directory = m_currentDirectory + "/";
 				file = directory + file;
@@ -753,7 +803,7 @@ namespace DRADEVIO
 			// check cd ..
 			else if (directory.Length >= 2 && directory[0] == '.' && directory[1] == '.' && m_currentDirectory.Length > 1)
 			{
-				absoluteDirectory = m_currentDirectory.Substring(0, m_currentDirectory.LastIndexOf("/"));
+				absoluteDirectory = m_currentDirectory.Substring(0, Math.Max(m_currentDirectory.TrimEnd('/').LastIndexOf("/"), 0));
 			}
 			else // cd folderName for relative
 			{
@@ -814,7 +864,7 @@ namespace DRADEVIO
 			{
 				//Write Directory
 				// get only the date and time
-				String Test = System.Convert.ToDateTime(VarDirList.CreationTime.ToString()).ToString("MMM dd hh:mm"); ;
+				String Test = System.Convert.ToDateTime(VarDirList.CreationTime.ToString()).ToString("MMM dd HH:mm"); ;
 				String Test1 = VarDirList.Name;
 				//0 : directory Attribute ( readonly : dr-xr-xr-x  normal : drwxrwxrwx)
 				String Test2 = "drwxrwxrwx 2 nobody nobody 0 ";
@@ -829,7 +879,7 @@ namespace DRADEVIO
 			foreach (FileInfo VarFileList in FileInfoArray)
 			{
 				// get only the date and time
-				String Date = System.Convert.ToDateTime(VarFileList.CreationTime.ToString()).ToString("MMM dd hh:mm");
+				String Date = System.Convert.ToDateTime(VarFileList.CreationTime.ToString()).ToString("MMM dd HH:mm");
 				String Size = VarFileList.Length.ToString();
 				String Name = VarFileList.Name;
 				
@@ -841,6 +891,7 @@ namespace DRADEVIO
 				clientConnection.Send(System.Text.Encoding.Default.GetBytes(Prefix + Size + " " + Date + " " + Name + "\r\n"));
 			}
 			clientConnection.Shutdown(SocketShutdown.Both);
+			clientConnection.Close();
 
 		}
 
@@ -858,6 +909,7 @@ namespace DRADEVIO
 			foreach (FileInfo VarFileList in FileInfoArray)
 				clientConnection.Send(System.Text.Encoding.Default.GetBytes(VarFileList.Name + "\r\n"));
 			clientConnection.Shutdown(SocketShutdown.Both);
+			clientConnection.Close();
 		}
 		#endregion
 		private Socket GetClientConnection()
@@ -973,18 +1025,20 @@ namespace DRADEVIO
 			{
 				if (m_client.GetStream().CanRead)
 				{
-					if (m_client.GetStream().Read(cmdBytes, 0, cmdBytes.Length) >= 0)
+					int nReadBytes = m_client.GetStream().Read(cmdBytes, 0, cmdBytes.Length);
+					if (nReadBytes >= 0)
 					{
-						response = System.Text.Encoding.Default.GetString(cmdBytes);
-						while (response.IndexOf('\n') < 0 && response[0] != 0)
+						// Only the bytes read are taken, so a command split over several reads is joined whole
+						response = System.Text.Encoding.Default.GetString(cmdBytes, 0, nReadBytes);
+						while (response.IndexOf('\n') < 0 && nReadBytes > 0)
 						{
 							cmdBytes = new byte[64];
-							m_client.GetStream().Read(cmdBytes, 0, cmdBytes.Length);
-							response += System.Text.Encoding.Default.GetString(cmdBytes);
+							nReadBytes = m_client.GetStream().Read(cmdBytes, 0, cmdBytes.Length);
+							response += System.Text.Encoding.Default.GetString(cmdBytes, 0, nReadBytes);
 						}
-						if (response.Length == 64 && response[0] == '\0')
+						if (response.IndexOf('\n') < 0)
 						{
-							// NAT was dropped, kill this thread and forget the client
+							// The client closed (or NAT was dropped) before a whole line came, kill this thread and forget the client
 							return "";
 						}
 						response = response.Substring(0, response.IndexOf("\n")).Trim();

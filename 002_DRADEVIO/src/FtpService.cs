@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.IO;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 using DRADEVIO.CommonControl.Access;
@@ -99,7 +100,7 @@ namespace DRADEVIO
             if (m_RegObj.RegInitialize() == false)
             {
                 FtpServerControl.WriteEventLog(FtpMessage.strRegIniFailed, EventLogEntryType.Error);
-                return;
+                throw new ApplicationException(FtpMessage.strRegIniFailed);
             }
 
             // ポート番号の初期化
@@ -206,6 +207,8 @@ namespace DRADEVIO
 
                     //有効なIPアドレスになるまで待つ。
                     NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
+                    //ネットワークが既にオンラインで、アドレスが後から割り当てられる場合も待つ。
+                    NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
                 }
             }
             catch (Exception ex)
@@ -356,14 +359,16 @@ namespace DRADEVIO
         }
 
         /// <summary>
-        /// Fires on every availability change, so it proceeds only when the network is up and the
-        /// registry address is present locally. The handler is removed at once, so the listener is
-        /// created only one time.
+        /// Fires on every availability or address change, so it proceeds only when the network is up
+        /// and the registry address is present locally. The handler is removed at once and runs one
+        /// call at a time, so the listener is created only one time.
         /// </summary>
-        void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
+        [MethodImpl(MethodImplOptions.Synchronized)]
+        void NetworkChange_NetworkAvailabilityChanged(object sender, EventArgs e)
         {
-            //オンラインかつ指定したIPアドレスが有効
-            if (e.IsAvailable == true && IsRegIPAddressEnabled(this.m_RegObj.GetIPAddress()) == true)
+            //オンラインかつ指定したIPアドレスが有効(アドレスの変更では、IPアドレスが有効かだけを見る)
+            NetworkAvailabilityEventArgs availability = e as NetworkAvailabilityEventArgs;
+            if ((availability == null || availability.IsAvailable == true) && m_listen == null && IsRegIPAddressEnabled(this.m_RegObj.GetIPAddress()) == true)
             {
                 string message = String.Format("ネットワークの状態がオンラインになりましたので、FTPサーバーのListen処理を開始します。(IPアドレス={0})　", this.m_RegObj.GetIPAddress().ToString());
 
@@ -371,6 +376,7 @@ namespace DRADEVIO
 
                 //NWが繋がったら1回だけ実行
                 NetworkChange.NetworkAvailabilityChanged -= new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
+                NetworkChange.NetworkAddressChanged -= new NetworkAddressChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
 
                 //Listen処理を開始する。
 
@@ -444,7 +450,8 @@ namespace DRADEVIO
         /// </summary>
         private void InitializeListener()
         {
-            this.m_clients = new ArrayList();
+            // The accept thread adds to the list while the timer removes from it
+            this.m_clients = ArrayList.Synchronized(new ArrayList());
 
             this.m_logOutput = new LogOutput(this.m_regAccess.GetLogOutPut());
 

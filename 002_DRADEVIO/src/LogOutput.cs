@@ -59,8 +59,8 @@ namespace DRADEVIO
         /// SOL-0736 コンストラクタ追加
         public LogOutput(string actLogName, string errLogName, string dbgLogName)
         {
-            // m_outPutLog keeps its default false, so instances built this way write activity logs
-            // only; WriteDebugOutput and WriteErrorOutput do nothing.
+            // The error and debug files are named here, so their output is on.
+            m_outPutLog = true;
             m_activityLog = actLogName;
             m_errorLog = errLogName;
             m_debugLog = dbgLogName;
@@ -199,7 +199,7 @@ namespace DRADEVIO
                     //書き込みを開始
                     if (sw != null)
                     {
-                        sw.WriteLine(DateTime.Now + "\t" + "000" + "\t" + uid + "\t" + streamOutput);
+                        sw.WriteLine(DateTime.Now + "\t" + "000" + "\t" + uid + "\t" + System.Text.Encoding.Default.GetString(streamOutput));
                         sw.Flush();
                         //ファイルを閉じます
                         sw.Close();
@@ -348,7 +348,7 @@ namespace DRADEVIO
                         //書き込みを開始
                         if (sw != null)
                         {
-                            sw.WriteLine(DateTime.Now + "\t" + "000" + "\t" + uid + "\t" + streamOutput);
+                            sw.WriteLine(DateTime.Now + "\t" + "000" + "\t" + uid + "\t" + System.Text.Encoding.Default.GetString(streamOutput));
                             sw.Flush();
                             sw.Close();
                         }
