@@ -697,9 +697,9 @@ namespace DRADEVIO.CommonControl.Access
         /// <returns>IPアドレス(取得できない:null)</returns>
         public System.Net.IPAddress GetIPAddress()
         {
-            // Opened writable though only read, so reading also needs write rights on the key;
-            // unlike the other getters, nothing here catches exceptions.
-            RegistryKey hFTP = Registry.LocalMachine.OpenSubKey(m_conStrKey, true);
+            // Opened read-only, as the value is only read; unlike the other getters, nothing here
+            // catches exceptions.
+            RegistryKey hFTP = Registry.LocalMachine.OpenSubKey(m_conStrKey, false);
             if (hFTP == null)
             {
                 return (null);

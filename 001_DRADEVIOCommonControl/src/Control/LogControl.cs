@@ -28,9 +28,8 @@ namespace DRADEVIO.CommonControl.Control
         {
             DateTime timeMil = DateTime.Now;
 
-            // DateTime.Now is read again here, so the whole part and the milliseconds can come
-            // from different instants.
-            string stTime = DateTime.Now.ToString() + "." + timeMil.Millisecond.ToString();
+            // The whole part and the milliseconds come from the same instant.
+            string stTime = timeMil.ToString() + "." + timeMil.Millisecond.ToString();
             string stThread = System.Threading.Thread.CurrentThread.ManagedThreadId.ToString();
 
             // 格納日付のフォルダ
