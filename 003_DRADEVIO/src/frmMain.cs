@@ -290,7 +290,7 @@ namespace DRADEVIO
             }
             catch (Exception ex)
             {
-                MessageBox.Show("ERR_FATAL_SAVEDATA", m_conStrCaptionMessage, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(m_objMesControl.ReturnMessage("ERR_FATAL_SAVEDATA"), m_conStrCaptionMessage, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 m_objErrLog.OutputLog("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "]" + ex.StackTrace + "\r\nMessage:" + ex.Message);
             }
             return blRtn;
