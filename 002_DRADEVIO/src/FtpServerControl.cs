@@ -142,8 +142,8 @@ namespace DRADEVIO
 					e = null;
 				}
 				//choose command type
-				String portIP, s = command.ToUpper();
-				switch (s)
+				String portIP;
+				switch (command)
 				{
 					case "PWD":
 					case "XPWD":
@@ -346,9 +346,7 @@ namespace DRADEVIO
                         #endregion
 					default:
 						//something is wrong, command not implemented
-						if (response.IndexOf(" ") >= 0)
-							response.Substring(0, response.IndexOf(" "));
-						WriteControl("502", "" + command + " not implemented.");
+						WriteControl("502", command + " not implemented.");
 						break;
 				}
 
@@ -417,7 +415,7 @@ namespace DRADEVIO
 				// Create the directory, return the status
 				String FullDirectory = m_currentDirectory + "/" + directory;
 				FullDirectory = FullDirectory.Replace("/", "\\");
-				DirectoryInfo VarDirectoryInfo = Directory.CreateDirectory(FullDirectory);
+				Directory.CreateDirectory(FullDirectory);
 				return true;
 			}
 			catch (Exception ex)
@@ -580,7 +578,7 @@ namespace DRADEVIO
 					}
 					finally
 					{
-                        ((IDisposable)fileStreamWriter).Dispose();
+                        fileStreamWriter.Dispose();
 					}
 				}
 
@@ -660,7 +658,7 @@ namespace DRADEVIO
                         int bytesSent;
                         while ((bytesSent = binReader.Read(data, 0, 16384)) > 0)
                         {
-                            clientConnection.Send(data, bytesSent, 0);
+                            clientConnection.Send(data, bytesSent, SocketFlags.None);
                             m_logOutput.WriteDebugOutput(string.Format("RetrieveFile(FtpType.Image or Binary) socket.Send bytes = {0}", bytesSent));
                         }
                         binReader.Close();
@@ -672,7 +670,7 @@ namespace DRADEVIO
                         int bytesSent;
                         while ((bytesSent = strReader.Read(data, 0, 16384)) > 0)
                         {
-                            clientConnection.Send(System.Text.Encoding.ASCII.GetBytes(data), bytesSent, 0);
+                            clientConnection.Send(System.Text.Encoding.ASCII.GetBytes(data), bytesSent, SocketFlags.None);
                             m_logOutput.WriteDebugOutput(string.Format("RetrieveFile(FtpType.Ascii) socket.Send bytes = {0}", bytesSent));
                         }
                         strReader.Close();
@@ -715,7 +713,7 @@ namespace DRADEVIO
 			{
 				if (FullDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
-				String findDirPath = FullDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length + 0);
+				String findDirPath = FullDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
 				// Make sure the full directory is contained in the home directory
 				if (!findDirPath.ToUpper().Equals(m_clientAuthenticationToken.HomeDirectory.ToUpper()))
 					return false;
@@ -738,8 +736,8 @@ namespace DRADEVIO
 				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
 				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
-				String x = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
-				if (x != m_clientAuthenticationToken.HomeDirectory)
+				String findDirPath = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
+				if (findDirPath != m_clientAuthenticationToken.HomeDirectory)
 					return false;
 			}
 
@@ -823,8 +821,8 @@ namespace DRADEVIO
 				String checkDirectory = absoluteDirectory.TrimEnd('/') + "/";
 				if (checkDirectory.Length < m_clientAuthenticationToken.HomeDirectory.Length)
 					return false;
-				String x = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length + 0);
-				if (!x.Equals(m_clientAuthenticationToken.HomeDirectory))
+				String findDirPath = checkDirectory.Substring(0, m_clientAuthenticationToken.HomeDirectory.Length);
+				if (!findDirPath.Equals(m_clientAuthenticationToken.HomeDirectory))
 					return false;
 			}
 			try
@@ -864,14 +862,14 @@ namespace DRADEVIO
 			{
 				//Write Directory
 				// get only the date and time
-				String Test = System.Convert.ToDateTime(VarDirList.CreationTime.ToString()).ToString("MMM dd HH:mm"); ;
-				String Test1 = VarDirList.Name;
+				String Date = VarDirList.CreationTime.ToString("MMM dd HH:mm");
+				String Name = VarDirList.Name;
 				//0 : directory Attribute ( readonly : dr-xr-xr-x  normal : drwxrwxrwx)
-				String Test2 = "drwxrwxrwx 2 nobody nobody 0 ";
+				String Prefix = "drwxrwxrwx 2 nobody nobody 0 ";
 				if ((VarDirList.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
-					Test2 = "dr-xr-xr-x 2 nobody nobody 0 ";
+					Prefix = "dr-xr-xr-x 2 nobody nobody 0 ";
 
-				clientConnection.Send(System.Text.Encoding.Default.GetBytes(Test2 + Test + " " + Test1 + "\r\n"));
+				clientConnection.Send(System.Text.Encoding.Default.GetBytes(Prefix + Date + " " + Name + "\r\n"));
 			}
 
 			// Get the file information in the directory
@@ -879,7 +877,7 @@ namespace DRADEVIO
 			foreach (FileInfo VarFileList in FileInfoArray)
 			{
 				// get only the date and time
-				String Date = System.Convert.ToDateTime(VarFileList.CreationTime.ToString()).ToString("MMM dd HH:mm");
+				String Date = VarFileList.CreationTime.ToString("MMM dd HH:mm");
 				String Size = VarFileList.Length.ToString();
 				String Name = VarFileList.Name;
 				
@@ -914,21 +912,21 @@ namespace DRADEVIO
 		#endregion
 		private Socket GetClientConnection()
 		{
-			Socket Test;
+			Socket clientConnection;
 			if (m_passive)
 			{
 				// Accept the connection
-				Test = m_passiveSocket.AcceptSocket();
+				clientConnection = m_passiveSocket.AcceptSocket();
 				WriteControl("150", "Data connection accepted.");
-				return Test;
+				return clientConnection;
 			}
 			else
 			{
 				// Open a connection
 				WriteControl("150", "Opening data connection.");
-				Test = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				Test.Connect(new IPEndPoint(IPAddress.Parse(m_clientIP), m_clientPort));
-				return Test;
+				clientConnection = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				clientConnection.Connect(new IPEndPoint(IPAddress.Parse(m_clientIP), m_clientPort));
+				return clientConnection;
 			}
 		}
 
@@ -1093,27 +1091,27 @@ namespace DRADEVIO
 			{
 				// we've lost the socket because the root thread shut it down due to a stop
 				m_logOutput.WriteDebugOutput(ex.Message);
-				WriteEventLog("The ObjectDisposedException was generated. \n" + ex, EventLogEntryType.Error);
+				WriteEventLog(FtpMessage.strExpObjDispose + ex, EventLogEntryType.Error);
 				QuitAndKillThread(false);
 			}
 			catch (IOException ex)
 			{
 				// we've lost the socket because the root thread shut it down due to a stop
 				m_logOutput.WriteDebugOutput(ex.Message);
-				WriteEventLog("The IOException was generated. \n" + ex, EventLogEntryType.Error);
+				WriteEventLog(FtpMessage.strExpIO + ex, EventLogEntryType.Error);
 				QuitAndKillThread(false);
 			}
 			catch (SocketException ex)
 			{
 				// client abruptly dropped connection
 				m_logOutput.WriteDebugOutput(ex.Message);
-				WriteEventLog("The SocketException was generated. \n" + ex, EventLogEntryType.Error);
+				WriteEventLog(FtpMessage.strExpSocket + ex, EventLogEntryType.Error);
 				QuitAndKillThread(false);
 			}
 			catch (Exception ex)
 			{
 				m_logOutput.WriteDebugOutput(ex.Message);
-				WriteEventLog("The Exception was generated. \n" + ex, EventLogEntryType.Error);
+				WriteEventLog(FtpMessage.strExp + ex, EventLogEntryType.Error);
 			}
 		}
 
