@@ -178,7 +178,7 @@ namespace DRADEVIO
                 //不正なIPアドレスならば処理を終了
                 if (regIPAdress == null)
                 {
-                    string EventMessage = String.Format("レジストリに設定されているIPアドレスが不正なため、FTPサービスの起動を中止します。");
+                    string EventMessage = "レジストリに設定されているIPアドレスが不正なため、FTPサービスの起動を中止します。";
 
                     FtpServerControl.WriteEventLog(EventMessage);
 
