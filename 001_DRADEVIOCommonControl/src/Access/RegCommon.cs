@@ -120,7 +120,7 @@ namespace DRADEVIO.CommonControl.Access
                     // PASVモード
                     if (IsRegeditExit(hFTP, REGVALUE_FTP_PASSIVE) == false)
                     {
-                        hFTP.SetValue(REGVALUE_FTP_PASSIVE, (Int32)1);
+                        hFTP.SetValue(REGVALUE_FTP_PASSIVE, 1);
                     }
                 }
                 else
@@ -150,7 +150,7 @@ namespace DRADEVIO.CommonControl.Access
                         // ログ保存:30日
                         hFTP.SetValue(m_conStrLogSaveDays, m_nLogSaveDays);
                         // PASVモード:標準(1)
-                        hFTP.SetValue(REGVALUE_FTP_PASSIVE, (Int32)1);
+                        hFTP.SetValue(REGVALUE_FTP_PASSIVE, 1);
                     }
                     else
                     {
@@ -403,7 +403,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((bool)retflg);
+            return (retflg);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((bool)retflg);
+            return (retflg);
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((int)retPort);
+            return (retPort);
         }
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((string)retUsrName);
+            return (retUsrName);
         }
 
         /// <summary>
@@ -574,7 +574,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((string)retPassWord);
+            return (retPassWord);
         }
 
         /// <summary>
@@ -614,7 +614,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((string)retfolder);
+            return (retfolder);
         }
 
         /// <summary>
@@ -653,7 +653,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((bool)retflg);
+            return (retflg);
         }
 
         /// <summary>
@@ -688,7 +688,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((int)retLogSaveDays);
+            return (retLogSaveDays);
         }
 
         /// <summary>
@@ -759,7 +759,7 @@ namespace DRADEVIO.CommonControl.Access
         public int GetPassive()
         {
             RegistryKey hFTP = null;
-            int retpasv = (int)1;
+            int retpasv = 1;
 
             try
             {
@@ -789,7 +789,7 @@ namespace DRADEVIO.CommonControl.Access
             finally
             {
             }
-            return ((int)retpasv);
+            return (retpasv);
         }
 
         /// <summary>
