@@ -63,7 +63,7 @@ namespace DRADEVIO.Tests
                 using (FtpTestClient objClient = new FtpTestClient(nPort))
                 {
                     Assert.Equal("220 " + FtpTestClient.HostAddress + " DradeVio FTP Server ready.", objClient.Welcome);
-                    // S8: the activity log beside the service records the session's commands
+                    // The activity log beside the service records the session's commands
                     Assert.StartsWith("230", objClient.Login("user1", "pass1"));
                     Assert.StartsWith("200", objClient.Send("NOOP"));
                     Assert.StartsWith("221", objClient.Send("QUIT"));
