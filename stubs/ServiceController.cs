@@ -2,7 +2,8 @@
 // FTPUtility only where the build's OS is not Windows (Mono's ServiceController throws
 // NotImplementedException there). The service is FTPUtilityService.exe beside the window, run
 // under mono-service with the lock file FTPUtilityService.lock beside it; mono-service writes
-// that file once OnStart has returned and removes it when the service ends.
+// that file before it calls OnStart, removes it when OnStart throws or the service ends, and
+// sets its SIGTERM handler only once OnStart has returned.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -42,7 +43,8 @@ namespace DRADEVIO
         }
 
         /// <summary>
-        /// ロックファイルのプロセスが生きていればRunning、それ以外はStopped
+        /// ロックファイルのプロセスが生きていて、SIGTERMのハンドラがあればRunning(OnStartが戻った後)、
+        /// なければStartPending、プロセスがなければStopped
         /// </summary>
         public ServiceControllerStatus Status
         {
@@ -52,7 +54,14 @@ namespace DRADEVIO
                 if (nPid > 0 && File.Exists("/proc/" + nPid + "/cmdline")
                     && File.ReadAllText("/proc/" + nPid + "/cmdline").Contains(m_strServiceName))
                 {
-                    return ServiceControllerStatus.Running;
+                    foreach (string strLine in File.ReadAllLines("/proc/" + nPid + "/status"))
+                    {
+                        if (strLine.StartsWith("SigCgt:") && (Convert.ToUInt64(strLine.Substring(7).Trim(), 16) & 0x4000) != 0)
+                        {
+                            return ServiceControllerStatus.Running;
+                        }
+                    }
+                    return ServiceControllerStatus.StartPending;
                 }
                 return ServiceControllerStatus.Stopped;
             }

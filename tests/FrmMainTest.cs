@@ -150,6 +150,26 @@ namespace DRADEVIO.Tests
         }
 
         [Fact]
+        public void StartOnAPortInUseReturnsStoppedWith10048()
+        {
+            TcpListener objOther = new TcpListener(FtpTestClient.HostAddress, m_nPort);
+            objOther.Start();
+            try
+            {
+                object objSrvCtrl = typeof(frmMain).GetField("m_objFTPSrvCtrl", PRIVATE).GetValue(m_objForm);
+                Assert.Equal(ServiceControllerStatus.Stopped, Call(objSrvCtrl, "StartService"));
+            }
+            finally
+            {
+                objOther.Stop();
+            }
+            int nCode = 0;
+            string strMsg = "";
+            Assert.True(m_objReg.GetErrorInfo(RegCommon.EnumServiceType.FTP, ref nCode, ref strMsg));
+            Assert.Equal(10048, nCode);
+        }
+
+        [Fact]
         public void ErrorLinesLandInTheDailyLogBesideTheProgram()
         {
             string strLine = "[test] " + Guid.NewGuid();
